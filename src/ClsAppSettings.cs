@@ -199,7 +199,8 @@ namespace AppSettings
                 if(!Directory.Exists(mStrSettingFolderPath))
                     Directory.CreateDirectory(mStrSettingFolderPath);
                 
-                xmlwSettings = new XmlTextWriter(mStrSettingFileFullPath, System.Text.Encoding.ASCII);
+                // UTF-8, so that characters outside ASCII are kept rather than written as "?".
+                xmlwSettings = new XmlTextWriter(mStrSettingFileFullPath, System.Text.Encoding.UTF8);
                 xmlwSettings.Formatting = Formatting.Indented;
                 xmlwSettings.WriteStartDocument();
                 // The root element is named after mStrSettingsFile, so that name must also be a
