@@ -57,11 +57,10 @@ namespace AppSettings
 
         public ClsAppSettings()
         {
-            Type oSettingStringsType = typeof(mEnumSettingStrings);
             // The enum names ("Name", "Description") are used as the XML element names. They also
             // index the first dimension of the per-type string arrays, with 0 for Name and 1 for
             // Description.
-            maStrEnumSettingStringNames = Enum.GetNames(oSettingStringsType);
+            maStrEnumSettingStringNames = Enum.GetNames(typeof(mEnumSettingStrings));
 
             mIntSettingStringCount = maStrEnumSettingStringNames.Length;
 
